@@ -33,14 +33,15 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
         }
 
         /// <summary>
-        /// Unhooks the handler before closing so no DataReceived callback runs against a closed or
-        /// nulled port.
+        /// Unhooks the handlers before closing so no DataReceived callback or host event runs
+        /// against a closed or nulled port.
         /// </summary>
         protected override void DoFinalize()
         {
             if (_port != null && _port.IsOpen)
             {
                 _port.DataReceived -= SerialDataReceivedHandler;
+                EventServiceFactory.EventService.GetEvent<GenericEvent<EventAggregator>>().Unsubscribe(OnDeviceEvent);
                 _port.Close();
                 _port.Dispose();
                 _port = null;
@@ -280,12 +281,10 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
                 // http://www.asciitable.com/
                 var bits = Convert.ToString(data[1], 2).PadLeft(8, '0');
                 Logger.Log(Logger.Level.Debug, $"Status byte: [{bits}]");
-                // The binary string is most significant bit first, so index i-1 is bit 7-(i-1);
-                // e.g. 0x21 gives "00100001", and the reported position 0 is actually bit 7.
                 for (var i = bits.Length; i > 0; i--)
                 {
                     var position = i - 1;
-                    var bit = bits[i - 1];
+                    var bit = bits[bits.Length - i];
 
                     var message = GetStatusMessage(position, bit);
                     if (!string.IsNullOrWhiteSpace(message))

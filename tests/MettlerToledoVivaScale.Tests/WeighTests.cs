@@ -115,6 +115,7 @@ namespace MettlerToledoVivaScale.Tests
             Assert.Null(Module.Weigh(_applicationState, seconds: 1));
 
             Assert.True(device.InitializeDevice());
+            Assert.True(device.InitializeDevice());
             try
             {
                 Module.Load("1.234");

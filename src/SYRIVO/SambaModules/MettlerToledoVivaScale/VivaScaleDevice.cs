@@ -38,7 +38,7 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
         /// </summary>
         protected override void DoFinalize()
         {
-            if (_port != null && _port.IsOpen)
+            if (_port != null)
             {
                 _port.DataReceived -= SerialDataReceivedHandler;
                 EventServiceFactory.EventService.GetEvent<GenericEvent<EventAggregator>>().Unsubscribe(OnDeviceEvent);
@@ -173,10 +173,8 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
             {
                 errors.Add($"RegEx pattern [{_settings.MatchPattern}] is not valid.");
             }
-            else
+            else if (!string.IsNullOrWhiteSpace(_settings.MatchPattern))
             {
-                // Also reached when the pattern is empty or whitespace, since the check above only
-                // fails non-empty invalid patterns.
                 _regEx = new Regex(_settings.MatchPattern);
             }
 
@@ -191,6 +189,8 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
             // Attempt to open port
             try
             {
+                // A device initialized again first releases its old port and subscription.
+                DoFinalize();
                 // Handler is attached before Open so no data arriving right after opening is
                 // missed.
                 _port = new SerialPort(portName, baudRate, parityBit, dataBits, stopBit);

@@ -131,7 +131,7 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
             var logTime = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
             var isLocked = true;
             var tries = 0;
-            while (isLocked == true && tries < 5)
+            while (isLocked && tries < 5)
             {
                 try
                 {

@@ -142,7 +142,7 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
                     // 2 cast directly.
                     if (stopBits == 1.5M)
                     {
-                        stopBits = 3;
+                        stopBits = (int)StopBits.OnePointFive;
                     }
 
                     stopBit = (StopBits)decimal.ToInt32(stopBits);

@@ -115,6 +115,7 @@ namespace MettlerToledoVivaScale.Tests
             Assert.Null(Module.Weigh(_applicationState, seconds: 1));
 
             Assert.True(device.InitializeDevice());
+            // Initialized again without finalizing, the device must still answer only once.
             Assert.True(device.InitializeDevice());
             try
             {

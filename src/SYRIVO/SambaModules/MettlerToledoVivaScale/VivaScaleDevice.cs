@@ -173,9 +173,10 @@ namespace SYRIVO.SambaModules.MettlerToledoVivaScale
             {
                 errors.Add($"RegEx pattern [{_settings.MatchPattern}] is not valid.");
             }
-            else if (!string.IsNullOrWhiteSpace(_settings.MatchPattern))
+            else
             {
-                _regEx = new Regex(_settings.MatchPattern);
+                // No pattern leaves no regex, so nothing reaches the number pad.
+                _regEx = string.IsNullOrWhiteSpace(_settings.MatchPattern) ? null : new Regex(_settings.MatchPattern);
             }
 
             if (errors.Count > 0)
